@@ -739,4 +739,13 @@ namespace SoDQuickRest
             };
         }
     }
+
+    [HarmonyPatch]
+    internal static class PromptText { }
+
+    [HarmonyPatch]
+    internal static class SkipPromptPatches { }
+
+    [HarmonyPatch]
+    internal static class SkipButtonPatches { }
 }

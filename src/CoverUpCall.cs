@@ -1,0 +1,9 @@
+using HarmonyLib;
+
+namespace SoDQuickRest;
+
+[HarmonyPatch]
+internal static class CoverUpCall
+{
+    internal static bool CallToYouAtMurder;
+}

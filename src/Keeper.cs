@@ -1,0 +1,6 @@
+namespace SoDQuickRest;
+
+public partial class Keeper
+{
+    void DangerCheck() { }
+}

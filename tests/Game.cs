@@ -1,0 +1,54 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// The plug-in is loaded once per process, as the loader does; each test gets a new stand-in world,
+// the default settings, and no wait running.
+public abstract class Game
+{
+    protected static readonly List<string> Lines = new();
+    protected static readonly List<string> LoadLines;
+    protected static readonly string ConfigPath;
+    static readonly string defaults;
+
+    static Game()
+    {
+        Engine.Output = Lines.Add;
+        Host.Start(Path.Combine(Path.GetTempPath(), "sodqr-tests-" + System.Environment.ProcessId));
+        ConfigPath = Host.Plugin.Config.ConfigFilePath;
+        defaults = File.ReadAllText(ConfigPath);
+        LoadLines = Lines.ToList();
+    }
+
+    protected Game()
+    {
+        Do("press Escape");
+        World.Build();
+        File.WriteAllText(ConfigPath, defaults);
+        Host.Plugin.Config.Reload();
+        Engine.Run(12f);
+        Lines.Clear();
+    }
+
+    protected static void Do(params string[] commands)
+    {
+        foreach (var c in commands) Host.Do(c);
+    }
+
+    // Writes one setting into the settings file; with reload, reads it in at once.
+    protected static void Setting(string key, string value, bool reload = true)
+    {
+        File.WriteAllText(ConfigPath, Regex.Replace(File.ReadAllText(ConfigPath), $"(?m)^{key} = .*$", $"{key} = {value}"));
+        if (reload) Host.Plugin.Config.Reload();
+    }
+
+    protected static bool Saw(string text) => Lines.Any(l => l.Contains(text));
+    protected static int Count(string text) => Lines.Count(l => l.Contains(text));
+    protected static float Clock => SessionData.Instance.decimalClock;
+    protected static float Rate => SessionData.Instance.currentTimeMultiplier;
+}
