@@ -86,9 +86,10 @@ public class NewWall : Il2CppObjectBase
 public class NewDoor : MonoBehaviour
 {
     public NewWall wall;
+    public bool isClosed = true;
     public void OnKnock() { }
-    public void Barge(Actor barger) { }
-    public void OnOpen(Actor actor) { }
+    public void Barge(Actor barger) => isClosed = false;
+    public void OnOpen(Actor actor) => isClosed = false;
 }
 
 public class Telephone : Il2CppObjectBase
@@ -103,7 +104,8 @@ public class TelephoneController
         public Telephone toNS;
     }
     public static TelephoneController Instance;
-    public void AddActiveCall(PhoneCall newCall) { }
+    public List<PhoneCall> activeCalls = new();
+    public void AddActiveCall(PhoneCall newCall) => activeCalls.Add(newCall);
 }
 
 public class MurderController
@@ -201,6 +203,45 @@ public class Interactable : Il2CppObjectBase
     public Vector3 wPos;
     public string GetName() => preset.name;
     public void SafeDelete(bool removeFromSave) { }
+
+    // The set of actions the game offers now: sitting, setting the alarm, or passing time.
+    public List<InteractablePreset.InteractionAction> CurrentActions()
+        => preset.GetActions(!Player.Instance.spendingTimeMode ? 0 : Player.Instance.setAlarmMode ? 1 : 2);
+
+    public void OnInteraction(InteractablePreset.InteractionAction action, Actor who)
+    {
+        var ac = ActionController.Instance;
+        switch (action.action.name)
+        {
+            case "PassTime": ac.PassTime(this, node, who); break;
+            case "Confirm": ac.ConfirmPassTime(); break;
+            case "AlarmForward": Player.Instance.AddToAlarmTime(ac.alarmStepsHours ? 1f : 0.25f); break;
+            case "AlarmBack": Player.Instance.AddToAlarmTime(ac.alarmStepsHours ? -1f : -0.25f); break;
+            case "SwitchHoursMinutes": ac.alarmStepsHours = !ac.alarmStepsHours; break;
+            case "Cancel": ac.CancelPassTime(this, node, who); break;
+            case "Return": ac.Return(this, node, who); break;
+        }
+    }
+}
+
+// The game's buttons and the keys and controller buttons bound to them.
+public static class InputController
+{
+    static readonly System.Collections.Generic.Dictionary<InteractablePreset.InteractionKey, KeyCode[]> bound = new()
+    {
+        [InteractablePreset.InteractionKey.primary] = new[] { KeyCode.Mouse0 },
+        [InteractablePreset.InteractionKey.secondary] = new[] { KeyCode.Mouse1 },
+        [InteractablePreset.InteractionKey.alternative] = new[] { KeyCode.R },
+        [InteractablePreset.InteractionKey.crouch] = new[] { KeyCode.C, KeyCode.JoystickButton1 },
+        [InteractablePreset.InteractionKey.flashlight] = new[] { KeyCode.F },
+        [InteractablePreset.InteractionKey.jump] = new[] { KeyCode.Space },
+        [InteractablePreset.InteractionKey.scrollAxisUp] = new[] { KeyCode.PageUp },
+        [InteractablePreset.InteractionKey.scrollAxisDown] = new[] { KeyCode.PageDown },
+    };
+
+    public static KeyCode[] Keys(InteractablePreset.InteractionKey button) => bound.TryGetValue(button, out var k) ? k : new KeyCode[0];
+    public static InteractablePreset.InteractionKey Button(InteractablePreset.InteractionAction a) => a.useDefaultKeySetting ? a.action.defaultKey : a.keyOverride;
+    public static bool ButtonDown(InteractablePreset.InteractionKey button) => System.Array.Exists(Keys(button), Input.GetKeyDown);
 }
 
 public class InteractableCreator
@@ -222,9 +263,51 @@ public class InteractionController
 public class ActionController
 {
     public static ActionController Instance;
-    public void PassTime(Interactable what, NewNode where, Actor who) { }
-    public void CancelPassTime(Interactable what, NewNode where, Actor who) { }
-    public void Return(Interactable what, NewNode where, Actor who) { }
+    public bool alarmStepsHours = true;
+    Interactable passingOn;
+    float alarmAhead;
+
+    // Opens the alarm-setting menu, starting from the time now.
+    public void PassTime(Interactable what, NewNode where, Actor who)
+    {
+        passingOn = what;
+        Player.Instance.spendingTimeMode = true;
+        Player.Instance.SetSettingAlarmMode(true);
+        Player.Instance.alarm = SessionData.Instance.decimalClock;
+    }
+
+    public void ConfirmPassTime()
+    {
+        Player.Instance.SetSettingAlarmMode(false);
+        alarmAhead = AlarmAhead();
+        SessionData.Instance.SetTimeSpeed(SessionData.TimeSpeed.Instanced);
+    }
+
+    static float AlarmAhead() => ((Player.Instance.alarm - SessionData.Instance.decimalClock) % 24f + 24f) % 24f;
+
+    // Each frame while time passes: ends it once the clock reaches the alarm.
+    public void Tick()
+    {
+        if (!Player.Instance.spendingTimeMode || Player.Instance.setAlarmMode) return;
+        float ahead = AlarmAhead();
+        if (ahead > alarmAhead + 12f) CancelPassTime(passingOn, passingOn?.node, Player.Instance);
+        else alarmAhead = ahead;
+    }
+
+    public void CancelPassTime(Interactable what, NewNode where, Actor who)
+    {
+        Player.Instance.spendingTimeMode = false;
+        Player.Instance.SetSettingAlarmMode(false);
+        SessionData.Instance.SetTimeSpeed(SessionData.TimeSpeed.Normal);
+    }
+
+    // Gets up from what the player is locked into.
+    public void Return(Interactable what, NewNode where, Actor who)
+    {
+        if (Player.Instance.spendingTimeMode) CancelPassTime(what, where, who);
+        InteractionController.Instance.SetLockedInInteractionMode(null, 0, false);
+        Player.Instance.ReturnFromTransform();
+    }
 }
 
 public class PlayerUnstuck : MonoBehaviour

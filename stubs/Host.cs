@@ -48,6 +48,35 @@ public static class Host
                 var s = SessionData.Instance;
                 Engine.Print($"[Clock] {(int)s.decimalClock:00}:{(int)(s.decimalClock % 1f * 60f):00}, {s.currentTimeSpeed} x{s.currentTimeMultiplier:0.#}");
                 break;
+            case "sit":
+                World.Sit();
+                break;
+            case "phone":
+                TelephoneController.Instance.AddActiveCall(new TelephoneController.PhoneCall { toNS = words[1] == "here" ? World.HomePhone : World.HallPhone });
+                break;
+            case "knock":
+                var door = new NewDoor();
+                door.transform.position = new Vector3(player.transform.position.x + Number(words[1]), 0f, player.transform.position.z);
+                door.OnKnock();
+                break;
+            case "barge":
+                World.HomeDoor.Barge(World.Stranger);
+                break;
+            case "open":
+                World.HomeDoor.OnOpen(words[1] == "resident" ? World.Housemate : World.Stranger);
+                break;
+            case "hit":
+                player.RecieveDamage(Number(words[1]), World.Stranger);
+                break;
+            case "murder":
+                MurderController.Instance.OnVictimKilled();
+                break;
+            case "body":
+                MurderController.Instance.OnVictimDiscovery();
+                break;
+            case "case":
+                CasePanelController.Instance.CreateNewCase("New case");
+                break;
             default:
                 Engine.Print("[Host] unknown command: " + line);
                 break;

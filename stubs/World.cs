@@ -8,6 +8,9 @@ public static class World
     public static NewDoor HomeDoor;
     public static Telephone HomePhone, HallPhone;
     public static Human Housemate, Stranger;
+    public static InteractablePreset ChairPreset;
+    public static Interactable Chair;
+    static bool travelling;
 
     public static void Build()
     {
@@ -31,11 +34,47 @@ public static class World
         InteractableCreator.Instance = new InteractableCreator();
         InteractionController.Instance = new InteractionController();
         ActionController.Instance = new ActionController();
+        ChairPreset ??= BuildChair();
+        Chair = new Interactable { preset = ChairPreset, node = homeNode, wPos = new Vector3(1f, 0f, 0f) };
+    }
+
+    static InteractablePreset BuildChair()
+    {
+        InteractablePreset.InteractionAction Act(string name, string action, InteractablePreset.InteractionKey button)
+            => new() { interactionName = name, action = new AIActionPreset { name = action, defaultKey = button }, availableWhileLockedIn = true };
+        var forward = Act("Alarm Forward", "AlarmForward", InteractablePreset.InteractionKey.scrollAxisUp);
+        var back = Act("Alarm Back", "AlarmBack", InteractablePreset.InteractionKey.scrollAxisDown);
+        var toggle = Act("Switch Hours/Minutes", "SwitchHoursMinutes", InteractablePreset.InteractionKey.alternative);
+        var getUp = Act("Get Up", "Return", InteractablePreset.InteractionKey.jump);
+        var chair = new InteractablePreset { name = "Chair" };
+        chair.actionSets[0].AddRange(new[] { Act("Pass Time", "PassTime", InteractablePreset.InteractionKey.primary), getUp });
+        chair.actionSets[1].AddRange(new[] { forward, back, toggle, Act("Confirm", "Confirm", InteractablePreset.InteractionKey.primary), getUp });
+        chair.actionSets[2].AddRange(new[] { forward, back, toggle, Act("Cancel", "Cancel", InteractablePreset.InteractionKey.secondary), getUp });
+        return chair;
+    }
+
+    // The game's own pass time on a chair: locked in, then the alarm-setting menu.
+    public static void Sit()
+    {
+        InteractionController.Instance.SetLockedInInteractionMode(Chair, 0, true);
+        Player.Instance.TransformPlayerController(Chair);
+        ActionController.Instance.PassTime(Chair, Chair.node, Player.Instance);
     }
 
     // The game's own work for one frame, before the plug-in's components.
     public static void Update()
     {
+        var player = Player.Instance;
+        if (player.autoTravelActive != travelling)
+        {
+            travelling = player.autoTravelActive;
+            SessionData.Instance.SetTimeSpeed(travelling ? SessionData.TimeSpeed.Fastest : SessionData.TimeSpeed.Normal);
+        }
         SessionData.Instance.Tick();
+        ActionController.Instance.Tick();
+        var locked = InteractionController.Instance.lockedInInteraction;
+        if (locked != null)
+            foreach (var action in locked.CurrentActions())
+                if (InputController.ButtonDown(InputController.Button(action))) { locked.OnInteraction(action, player); break; }
     }
 }
