@@ -741,11 +741,79 @@ namespace SoDQuickRest
     }
 
     [HarmonyPatch]
-    internal static class PromptText { }
+    internal static class PromptText
+    {
+        [HarmonyPatch(typeof(Interactable), nameof(Interactable.GetActionText))]
+        [HarmonyPostfix]
+        private static void Text(string interactionName, ref string __result)
+        {
+            // The game's text table has no entry for the prompts we add, so they show their own names.
+            if (interactionName == SkipPrompts.All || interactionName == SkipPrompts.Hour)
+            {
+                __result = interactionName;
+            }
+        }
+    }
 
     [HarmonyPatch]
-    internal static class SkipPromptPatches { }
+    internal static class SkipPromptPatches
+    {
+        [HarmonyPatch(typeof(Interactable), nameof(Interactable.GetCurrentActionList))]
+        [HarmonyPostfix]
+        private static void Actions(Il2CppSystem.Collections.Generic.List<InteractablePreset.InteractionAction> __result)
+        {
+            SkipPrompts.AddTo(__result);
+        }
+
+        [HarmonyPatch(typeof(Interactable), nameof(Interactable.UpdateCurrentActions))]
+        [HarmonyPostfix]
+        private static void Table(Interactable __instance)
+        {
+            SkipPrompts.Swap(__instance.currentActions);
+        }
+    }
 
     [HarmonyPatch]
-    internal static class SkipButtonPatches { }
+    internal static class SkipButtonPatches
+    {
+        [HarmonyPatch(typeof(Interactable), nameof(Interactable.OnInteraction))]
+        [HarmonyPrefix]
+        private static bool Run(InteractablePreset.InteractionAction action)
+        {
+            string name = action?.interactionName;
+            if (name != SkipPrompts.All && name != SkipPrompts.Hour)
+            {
+                return true;
+            }
+            Player player = Player.Instance;
+            if (player == null || !player.spendingTimeMode || player.setAlarmMode)
+            {
+                return true;
+            }
+            // One skip per press, shared with Keeper's R. The game's own action (switch hours/minutes,
+            // alarm forward) never runs, also when the press is swallowed.
+            if (Rest.Debounce())
+            {
+                if (name == SkipPrompts.Hour)
+                {
+                    Rest.LastClock = Rest.Clock;
+                    Rest.Skip(1f, "one hour");
+                }
+                else
+                {
+                    float skip = Rest.AlarmHoursAhead();
+                    if (skip <= 0.01f)
+                    {
+                        Rest.Note("Set the alarm on your watch first.");
+                    }
+                    else
+                    {
+                        Rest.LastClock = Rest.Clock;
+                        Rest.Skip(skip, "the alarm");
+                    }
+                }
+            }
+            return false;
+        }
+    }
 }

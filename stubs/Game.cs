@@ -35,9 +35,16 @@ public class Player : Human
 
     public void RecieveDamage(float amount, Actor fromWho) => currentHealth = Math.Max(0f, currentHealth - amount);
 
-    public void TransformPlayerController(Interactable newInteractable) { }
+    Vector3 returnTo;
 
-    public void ReturnFromTransform() { }
+    // Onto the seat of what the player is locked into, and back off it.
+    public void TransformPlayerController(Interactable newInteractable)
+    {
+        returnTo = transform.position;
+        transform.position = new Vector3(newInteractable.wPos.x, newInteractable.wPos.y + 0.5f, newInteractable.wPos.z);
+    }
+
+    public void ReturnFromTransform() => transform.position = returnTo;
 }
 
 public class SessionData
@@ -201,12 +208,33 @@ public class Interactable : Il2CppObjectBase
     public InteractablePreset preset;
     public NewNode node;
     public Vector3 wPos;
+    public Dictionary<InteractablePreset.InteractionKey, InteractableCurrentAction> currentActions = new();
     public string GetName() => preset.name;
     public void SafeDelete(bool removeFromSave) { }
 
-    // The set of actions the game offers now: sitting, setting the alarm, or passing time.
-    public List<InteractablePreset.InteractionAction> CurrentActions()
-        => preset.GetActions(!Player.Instance.spendingTimeMode ? 0 : Player.Instance.setAlarmMode ? 1 : 2);
+    // The game's text table for prompts; a name it lacks shows as the missing-text mark.
+    static readonly System.Collections.Generic.Dictionary<string, string> actionText = new()
+    {
+        ["Pass Time"] = "Pass Time", ["Confirm"] = "Confirm", ["Alarm Forward"] = "Alarm Forward", ["Alarm Back"] = "Alarm Back",
+        ["Switch Hours/Minutes"] = "Switch Hours/Minutes", ["Cancel"] = "Cancel", ["Get Up"] = "Get Up",
+    };
+    public static string GetActionText(string interactionName) => actionText.TryGetValue(interactionName, out var text) ? text : "#MISSING#";
+
+    // A new list each refresh, of the set the game offers now: sitting, setting the alarm, or passing time.
+    public List<InteractablePreset.InteractionAction> GetCurrentActionList()
+    {
+        var list = new List<InteractablePreset.InteractionAction>();
+        list.AddRange(preset.GetActions(Player.Instance.setAlarmMode ? 1 : Player.Instance.spendingTimeMode ? 2 : 0));
+        return list;
+    }
+
+    // Refreshes the prompts: one action per button, a later one taking the button.
+    public void UpdateCurrentActions()
+    {
+        currentActions.Clear();
+        foreach (var action in GetCurrentActionList())
+            currentActions[InputController.Button(action)] = new InteractableCurrentAction { currentAction = action };
+    }
 
     public void OnInteraction(InteractablePreset.InteractionAction action, Actor who)
     {
@@ -257,7 +285,11 @@ public class InteractionController
 {
     public static InteractionController Instance;
     public Interactable lockedInInteraction;
-    public void SetLockedInInteractionMode(Interactable val, int lockedInInteractionRef, bool engageLockedInCamera) => lockedInInteraction = val;
+    public void SetLockedInInteractionMode(Interactable val, int lockedInInteractionRef, bool engageLockedInCamera)
+    {
+        lockedInInteraction = val;
+        if (val != null) Player.Instance.TransformPlayerController(val);
+    }
 }
 
 public class ActionController
@@ -265,33 +297,29 @@ public class ActionController
     public static ActionController Instance;
     public bool alarmStepsHours = true;
     Interactable passingOn;
-    float alarmAhead;
+    float lastClock;
 
-    // Opens the alarm-setting menu, starting from the time now.
+    // Opens the alarm-setting menu, starting from the time now; time passes once it is confirmed.
     public void PassTime(Interactable what, NewNode where, Actor who)
     {
         passingOn = what;
-        Player.Instance.spendingTimeMode = true;
         Player.Instance.SetSettingAlarmMode(true);
         Player.Instance.alarm = SessionData.Instance.decimalClock;
     }
 
     public void ConfirmPassTime()
     {
+        Player.Instance.spendingTimeMode = true;
         Player.Instance.SetSettingAlarmMode(false);
-        alarmAhead = AlarmAhead();
         SessionData.Instance.SetTimeSpeed(SessionData.TimeSpeed.Instanced);
     }
 
-    static float AlarmAhead() => ((Player.Instance.alarm - SessionData.Instance.decimalClock) % 24f + 24f) % 24f;
-
-    // Each frame while time passes: ends it once the clock reaches the alarm.
+    // Each frame while time passes: ends it once the clock passes the alarm (across midnight too).
     public void Tick()
     {
+        float from = lastClock, to = lastClock = SessionData.Instance.decimalClock, alarm = Player.Instance.alarm;
         if (!Player.Instance.spendingTimeMode || Player.Instance.setAlarmMode) return;
-        float ahead = AlarmAhead();
-        if (ahead > alarmAhead + 12f) CancelPassTime(passingOn, passingOn?.node, Player.Instance);
-        else alarmAhead = ahead;
+        if (from <= to ? alarm > from && alarm <= to : alarm > from || alarm <= to) CancelPassTime(passingOn, passingOn?.node, Player.Instance);
     }
 
     public void CancelPassTime(Interactable what, NewNode where, Actor who)
@@ -304,7 +332,7 @@ public class ActionController
     // Gets up from what the player is locked into.
     public void Return(Interactable what, NewNode where, Actor who)
     {
-        if (Player.Instance.spendingTimeMode) CancelPassTime(what, where, who);
+        if (Player.Instance.spendingTimeMode || Player.Instance.setAlarmMode) CancelPassTime(what, where, who);
         InteractionController.Instance.SetLockedInInteractionMode(null, 0, false);
         Player.Instance.ReturnFromTransform();
     }
@@ -313,6 +341,19 @@ public class ActionController
 public class PlayerUnstuck : MonoBehaviour
 {
     public float currentAttemptedSecondsOfMovement;
-    public void Update() { }
-    public void UnstuckTeleportPlayer() { }
+
+    // Counts the seconds the player tries to move while held in place; past two, teleports them free.
+    public void Update()
+    {
+        bool held = InteractionController.Instance.lockedInInteraction != null;
+        if (!held || !World.MoveKeyDown()) { currentAttemptedSecondsOfMovement = 0f; return; }
+        currentAttemptedSecondsOfMovement += Time.deltaTime;
+        if (currentAttemptedSecondsOfMovement > 2f) UnstuckTeleportPlayer();
+    }
+
+    public void UnstuckTeleportPlayer()
+    {
+        currentAttemptedSecondsOfMovement = 0f;
+        Player.Instance.transform.position = new Vector3(Player.Instance.transform.position.x, 0f, Player.Instance.transform.position.z + 2f);
+    }
 }

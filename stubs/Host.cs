@@ -48,6 +48,9 @@ public static class Host
                 var s = SessionData.Instance;
                 Engine.Print($"[Clock] {(int)s.decimalClock:00}:{(int)(s.decimalClock % 1f * 60f):00}, {s.currentTimeSpeed} x{s.currentTimeMultiplier:0.#}");
                 break;
+            case "prompts":
+                World.Prompts();
+                break;
             case "sit":
                 World.Sit();
                 break;

@@ -10,6 +10,7 @@ public static class World
     public static Human Housemate, Stranger;
     public static InteractablePreset ChairPreset;
     public static Interactable Chair;
+    public static PlayerUnstuck Unstuck;
     static bool travelling;
 
     public static void Build()
@@ -35,6 +36,7 @@ public static class World
         InteractionController.Instance = new InteractionController();
         ActionController.Instance = new ActionController();
         ChairPreset ??= BuildChair();
+        Unstuck = new PlayerUnstuck();
         Chair = new Interactable { preset = ChairPreset, node = homeNode, wPos = new Vector3(1f, 0f, 0f) };
     }
 
@@ -57,7 +59,6 @@ public static class World
     public static void Sit()
     {
         InteractionController.Instance.SetLockedInInteractionMode(Chair, 0, true);
-        Player.Instance.TransformPlayerController(Chair);
         ActionController.Instance.PassTime(Chair, Chair.node, Player.Instance);
     }
 
@@ -72,9 +73,33 @@ public static class World
         }
         SessionData.Instance.Tick();
         ActionController.Instance.Tick();
+        Unstuck.Update();
         var locked = InteractionController.Instance.lockedInInteraction;
-        if (locked != null)
-            foreach (var action in locked.CurrentActions())
-                if (InputController.ButtonDown(InputController.Button(action))) { locked.OnInteraction(action, player); break; }
+        if (locked == null)
+        {
+            var p = player.transform.position;
+            if (Input.GetKeyDown(KeyCode.W)) p.z += 0.5f;
+            if (Input.GetKeyDown(KeyCode.S)) p.z -= 0.5f;
+            if (Input.GetKeyDown(KeyCode.A)) p.x -= 0.5f;
+            if (Input.GetKeyDown(KeyCode.D)) p.x += 0.5f;
+            player.transform.position = p;
+            return;
+        }
+        locked.UpdateCurrentActions();
+        foreach (var entry in locked.currentActions)
+            if (InputController.ButtonDown(entry.Key)) { locked.OnInteraction(entry.Value.currentAction, player); break; }
+    }
+
+    public static bool MoveKeyDown() => Input.GetKeyDown(KeyCode.W) || Input.GetKeyDown(KeyCode.A) || Input.GetKeyDown(KeyCode.S) || Input.GetKeyDown(KeyCode.D);
+
+    // The prompts the game shows now: each button's keys and its text.
+    public static void Prompts()
+    {
+        var locked = InteractionController.Instance.lockedInInteraction;
+        if (locked == null) { Engine.Print("[Prompt] none"); return; }
+        locked.UpdateCurrentActions();
+        Engine.Print("[Prompt] " + locked.GetName());
+        foreach (var entry in locked.currentActions)
+            Engine.Print($"[Prompt] {string.Join("/", InputController.Keys(entry.Key))}: {Interactable.GetActionText(entry.Value.currentAction.interactionName)}");
     }
 }

@@ -19,7 +19,12 @@ public abstract class Game
     static Game()
     {
         Engine.Output = Lines.Add;
-        Host.Start(Path.Combine(Path.GetTempPath(), "sodqr-tests-" + System.Environment.ProcessId));
+        // Key settings are read once, so the tests' settings file names the pad buttons from the start.
+        string folder = Path.Combine(Path.GetTempPath(), "sodqr-tests-" + System.Environment.ProcessId);
+        Directory.CreateDirectory(folder);
+        File.WriteAllText(Path.Combine(folder, "alnotra.sod.skiptimeanywhere.cfg"),
+            "[Controller]\nSkipHourButton = JoystickButton2\nHidingHourButtonV2 = JoystickButton5\n");
+        Host.Start(folder);
         ConfigPath = Host.Plugin.Config.ConfigFilePath;
         defaults = File.ReadAllText(ConfigPath);
         LoadLines = Lines.ToList();

@@ -94,8 +94,10 @@ public class WaitTests : Game
     public void HidingWaitsAnHourAndSaysHow()
     {
         Do("set player.isHiding true", "wait 0.1", "press T", "wait 60");
-        Assert.True(Saw("[Message] Hiding: T waits an hour. Raise your watch, set it with , and ., then Y to wait until then."));
+        Assert.True(Saw("[Message] Hiding: T or RB waits an hour. Raise your watch, set it with , and ., then Y to wait until then."));
         Assert.InRange(Clock, 9f, 9.05f);
+        Do("press JoystickButton5", "wait 60");
+        Assert.InRange(Clock, 10f, 10.05f);
     }
 
     [Fact]

@@ -8,7 +8,7 @@ public class WakeTests : Game
         Do("sit", "press PageUp", "press Mouse0", "wait 1");
         Assert.Equal(SessionData.TimeSpeed.Instanced, SessionData.Instance.currentTimeSpeed);
         Assert.Equal(80f, Rate);
-        Assert.True(Saw("[Message] Skip to alarm: R or B. One hour: T."));
+        Assert.True(Saw("[Message] Skip to alarm: R or B. One hour: T or X."));
         Do("wait 60");
         Assert.False(Player.Instance.spendingTimeMode);
         Assert.InRange(Clock, 9f, 9.05f);
