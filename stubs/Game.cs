@@ -12,6 +12,7 @@ public class Human : Actor
     public NewAddress home;
     public int humanID;
     public string citizenName;
+    public bool isAsleep;
     public string GetCitizenName() => citizenName;
 }
 
@@ -22,6 +23,8 @@ public class Player : Human
     public float alarm, heat = 1f, currentHealth = 100f, maximumHealth = 100f;
     public NewGameLocation currentGameLocation;
     public NewNode currentNode;
+    public NewRoom currentRoom;
+    public List<Human> seenIllegallyBy = new(), chasedBy = new();
     public List<NewAddress> apartmentsOwned = new();
 
     public void SetSettingAlarmMode(bool val) => setAlarmMode = val;
@@ -77,6 +80,11 @@ public class NewGameLocation : Il2CppObjectBase
 public class NewAddress : NewGameLocation
 {
     public int id;
+}
+
+public class NewRoom : Il2CppObjectBase
+{
+    public List<Actor> currentOccupants = new();
 }
 
 public class NewNode : Il2CppObjectBase

@@ -51,6 +51,12 @@ public static class Host
             case "prompts":
                 World.Prompts();
                 break;
+            case "spotted":
+                player.seenIllegallyBy.Add(World.Stranger);
+                break;
+            case "enter":
+                player.currentRoom.currentOccupants.Add(World.Stranger);
+                break;
             case "sit":
                 World.Sit();
                 break;

@@ -19,7 +19,7 @@ public static class World
         Home = new NewAddress { id = 1, name = "Home" };
         var homeNode = new NewNode { gameLocation = Home };
         SessionData.Instance = new SessionData { decimalClock = 8f };
-        Player.Instance = new Player { home = Home, humanID = 1, citizenName = "You", currentGameLocation = Home, currentNode = homeNode };
+        Player.Instance = new Player { home = Home, humanID = 1, citizenName = "You", currentGameLocation = Home, currentNode = homeNode, currentRoom = new NewRoom() };
         Housemate = new Human { home = Home, humanID = 2, citizenName = "Housemate" };
         Stranger = new Human { home = Hallway, humanID = 3, citizenName = "Stranger" };
         HomeDoor = new NewDoor { wall = new NewWall { node = homeNode, otherWall = new NewWall { node = new NewNode { gameLocation = Hallway } } } };
