@@ -117,16 +117,46 @@ public class TelephoneController
     public class PhoneCall : Il2CppObjectBase
     {
         public Telephone toNS;
+        public float ringIn;
+        public bool answered;
     }
     public static TelephoneController Instance;
-    public List<PhoneCall> activeCalls = new();
+    public List<PhoneCall> activeCalls = new(), pendingCalls = new();
+
+    // A call that rings at that phone once so many game seconds have passed.
+    public PhoneCall CreateNewCall(Telephone to, float ringIn)
+    {
+        var call = new PhoneCall { toNS = to, ringIn = ringIn };
+        pendingCalls.Add(call);
+        return call;
+    }
+
+    public void Tick()
+    {
+        foreach (var call in pendingCalls.ToArray())
+            if ((call.ringIn -= Time.deltaTime * SessionData.Instance.currentTimeMultiplier) <= 0f)
+            {
+                pendingCalls.Remove(call);
+                AddActiveCall(call);
+            }
+    }
+
     public void AddActiveCall(PhoneCall newCall) => activeCalls.Add(newCall);
+    public void AnswerCall(PhoneCall call) => call.answered = true;
+    public void EndCall(PhoneCall call) => activeCalls.Remove(call);
 }
 
 public class MurderController
 {
     public static MurderController Instance;
-    public void OnVictimKilled() { }
+    // The phone the next murder's killer will call to cover it up, if any.
+    public Telephone coverUpPhone;
+
+    public void OnVictimKilled()
+    {
+        if (coverUpPhone != null) TelephoneController.Instance.CreateNewCall(coverUpPhone, 20f);
+        coverUpPhone = null;
+    }
     public void OnVictimDiscovery() { }
 }
 

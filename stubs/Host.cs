@@ -57,6 +57,16 @@ public static class Host
             case "enter":
                 player.currentRoom.currentOccupants.Add(World.Stranger);
                 break;
+            case "coverup":
+                MurderController.Instance.coverUpPhone = words[1] == "here" ? World.HomePhone : World.HallPhone;
+                MurderController.Instance.OnVictimKilled();
+                break;
+            case "answer":
+                TelephoneController.Instance.AnswerCall(TelephoneController.Instance.activeCalls[0]);
+                break;
+            case "hangup":
+                TelephoneController.Instance.EndCall(TelephoneController.Instance.activeCalls[0]);
+                break;
             case "sit":
                 World.Sit();
                 break;

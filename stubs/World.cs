@@ -73,6 +73,7 @@ public static class World
         }
         SessionData.Instance.Tick();
         ActionController.Instance.Tick();
+        TelephoneController.Instance.Tick();
         Unstuck.Update();
         var locked = InteractionController.Instance.lockedInInteraction;
         if (locked == null)
