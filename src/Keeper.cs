@@ -1,5 +1,3 @@
-using UnityEngine;
-
 namespace SoDQuickRest;
 
 public partial class Keeper

@@ -20,7 +20,6 @@ namespace UnityEngine
     public class GameObject : Object
     {
         public Transform transform = new();
-        public GameObject() { }
         public GameObject(string name) { this.name = name; }
     }
 
@@ -63,7 +62,7 @@ namespace UnityEngine
         public override string ToString() => $"({x:0.00}, {y:0.00}, {z:0.00})";
     }
 
-    public struct Quaternion { public float x, y, z, w; }
+    public struct Quaternion { }
 
     public struct Color
     {

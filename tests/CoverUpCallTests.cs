@@ -3,8 +3,6 @@ using Xunit;
 
 public class CoverUpCallTests : Game
 {
-    static void Waiting() => Do("press LeftControl LeftShift R", "wait 1");
-
     [Fact]
     public void KillersCallToYourPhoneWakesEvenWithMurderOff()
     {

@@ -2,8 +2,6 @@ using Xunit;
 
 public class DangerTests : Game
 {
-    static void Waiting() => Do("press LeftControl LeftShift R", "wait 1");
-
     [Fact]
     public void SpottedEnteringOrTrespassingWakesOnce()
     {

@@ -52,6 +52,7 @@ public abstract class Game
         if (reload) Host.Plugin.Config.Reload();
     }
 
+    protected static void Waiting() => Do("press LeftControl LeftShift R", "wait 1");
     protected static bool Saw(string text) => Lines.Any(l => l.Contains(text));
     protected static int Count(string text) => Lines.Count(l => l.Contains(text));
     protected static float Clock => SessionData.Instance.decimalClock;

@@ -12,8 +12,8 @@ public class WaitTests : Game
         Assert.Equal(36, File.ReadAllLines(ConfigPath).Count(l => System.Text.RegularExpressions.Regex.IsMatch(l, @"^\w+ = ")));
         Assert.Contains("Wake when a phone rings where you are.", File.ReadAllText(ConfigPath));
         var patched = Harmony.GetAllPatchedMethods().Select(m => m.DeclaringType.Name + "." + m.Name).ToList();
-        Assert.Contains("SessionData.SetTimeSpeed", patched);
-        Assert.Contains("PlayerUnstuck.UnstuckTeleportPlayer", patched);
+        Assert.Equal(6, new[] { "SessionData.SetTimeSpeed", "TelephoneController.CreateNewCall", "Interactable.GetActionText",
+            "PlayerUnstuck.UnstuckTeleportPlayer", "Interactable.UpdateCurrentActions", "Interactable.OnInteraction" }.Count(patched.Contains));
     }
 
     [Fact]
