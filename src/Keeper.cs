@@ -11,7 +11,7 @@ public partial class Keeper
         {
             var pl = Player.Instance;
             if (pl == null) return;
-            bool spotted = pl.seenIllegallyBy.Count > 0, chased = pl.chasedBy.Count > 0;
+            bool chased = pl.chasedBy.Count > 0, spotted = chased || pl.seenIllegallyBy.Count > 0;
             int others = 0;
             if (pl.currentRoom != null)
                 foreach (var a in pl.currentRoom.currentOccupants)
@@ -20,8 +20,8 @@ public partial class Keeper
                     // Only someone else who is awake counts.
                     if (h != null && h.Pointer != pl.Pointer && !h.isAsleep) others++;
                 }
-            bool newlySpotted = (spotted || chased) && !wasSpotted, someoneCame = others > othersBefore;
-            wasSpotted = spotted || chased;
+            bool newlySpotted = spotted && !wasSpotted, someoneCame = others > othersBefore;
+            wasSpotted = spotted;
             othersBefore = others;
             if (!Rest.Resting) return;
             if (newlySpotted && Plugin.WakeOnSpotted.Value)

@@ -103,10 +103,11 @@ namespace BepInEx.Configuration
             }
         }
         internal void Init(T v) => value = v;
+        internal static T Parse(string text) => (T)Convert.ChangeType(text, typeof(T), CultureInfo.InvariantCulture);
         internal override string Serialized
         {
             get => value is bool b ? (b ? "true" : "false") : Convert.ToString(value, CultureInfo.InvariantCulture);
-            set => Value = (T)Convert.ChangeType(value, typeof(T), CultureInfo.InvariantCulture);
+            set => Value = Parse(value);
         }
     }
 
@@ -149,7 +150,7 @@ namespace BepInEx.Configuration
             var entry = new ConfigEntry<T> { Definition = new() { Section = section, Key = key }, Description = description, File = this };
             entry.Init(defaultValue);
             if (inFile.TryGetValue((section, key), out var text))
-                try { entry.Init((T)Convert.ChangeType(text, typeof(T), CultureInfo.InvariantCulture)); } catch (FormatException) { }
+                try { entry.Init(ConfigEntry<T>.Parse(text)); } catch (FormatException) { }
             entries.Add(entry);
             if (SaveOnConfigSet) Save();
             return entry;

@@ -21,6 +21,7 @@ public static class Host
     }
 
     static float Number(string text) => float.Parse(text, CultureInfo.InvariantCulture);
+    static Telephone Phone(string where) => where == "here" ? World.HomePhone : World.HallPhone;
 
     public static void Do(string line)
     {
@@ -58,7 +59,7 @@ public static class Host
                 player.currentRoom.currentOccupants.Add(World.Stranger);
                 break;
             case "coverup":
-                MurderController.Instance.coverUpPhone = words[1] == "here" ? World.HomePhone : World.HallPhone;
+                MurderController.Instance.coverUpPhone = Phone(words[1]);
                 MurderController.Instance.OnVictimKilled();
                 break;
             case "answer":
@@ -71,7 +72,7 @@ public static class Host
                 World.Sit();
                 break;
             case "phone":
-                TelephoneController.Instance.AddActiveCall(new TelephoneController.PhoneCall { toNS = words[1] == "here" ? World.HomePhone : World.HallPhone });
+                TelephoneController.Instance.AddActiveCall(new TelephoneController.PhoneCall { toNS = Phone(words[1]) });
                 break;
             case "knock":
                 var door = new NewDoor();
