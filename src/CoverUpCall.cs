@@ -48,8 +48,10 @@ internal static class CoverUpCall
         Log("the killer's call is set up, it will ring " + (here ? "here" : "elsewhere"));
     }
 
+    // Runs before every other postfix of the call, so Patches.Call has not woken the player yet.
     [HarmonyPatch(typeof(TelephoneController), nameof(TelephoneController.AddActiveCall))]
     [HarmonyPostfix]
+    [HarmonyPriority(Priority.First)]
     static void Rings(TelephoneController.PhoneCall newCall)
     {
         if (Ours(newCall)) Log("the killer's call rings");

@@ -43,5 +43,13 @@ public class CoverUpCallTests : Game
         Setting("CoverUpCall", "false");
         Do("coverup away", "wait 30", "answer", "hangup");
         Assert.False(Saw("[RESTCALL]"));
+        Setting("CoverUpCall", "true");
+        Setting("Murder", "false");
+        Setting("KillerCall", "false");
+        Waiting();
+        Lines.Clear();
+        Do("coverup here", "wait 30");
+        Assert.True(Saw("[RESTCALL] the killer's call rings (resting: True)"));
+        Assert.True(Saw("You stopped waiting: the phone is ringing"));
     }
 }
