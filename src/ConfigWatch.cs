@@ -84,7 +84,9 @@ internal static class ConfigWatch
             reading = false;
             file.SaveOnConfigSet = save;
         }
-        if (changed.Count > 0) log?.LogInfo("[CONFIG] settings changed while playing: " + string.Join(", ", changed));
+        if (changed.Count == 0) return;
+        Keeper.ForgetKeys();
+        log?.LogInfo("[CONFIG] settings changed while playing: " + string.Join(", ", changed));
     }
 }
 

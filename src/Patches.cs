@@ -36,9 +36,8 @@ internal static class Patches
         if (!Plugin.WakeOnPhone.Value || !Rest.Resting) return;
         try
         {
-            var here = Player.Instance?.currentGameLocation;
             // Only calls to the place the player is in count.
-            if (newCall?.toNS != null && here != null && newCall.toNS.location == here)
+            if (newCall?.toNS != null && Here(newCall.toNS.location))
                 Rest.Wake("the phone is ringing");
         }
         catch { }
@@ -270,11 +269,18 @@ public partial class Keeper : MonoBehaviour
         if (cache == null)
         {
             string text = (entry.Value ?? "").Trim();
-            // Read and parsed once. An empty or unknown name becomes KeyCode.None and the key does
-            // nothing; a later change to the entry is not read while the cache holds a value.
+            // Parsed once, and again after ForgetKeys. An empty or unknown name becomes
+            // KeyCode.None and the key does nothing.
             cache = text.Length > 0 && System.Enum.TryParse(text, true, out KeyCode k) ? k : KeyCode.None;
         }
         return cache != KeyCode.None && Input.GetKeyDown(cache.Value);
+    }
+
+    // Settings read again while playing may name other keys and buttons.
+    internal static void ForgetKeys()
+    {
+        hourKey = fullKey = earlier = later = padAlarm = padHour = padHide = null;
+        SkipPrompts.ForgetSlots();
     }
 
     // Comma and Period are shown as the keys themselves.

@@ -700,6 +700,13 @@ namespace SoDQuickRest
             }
         }
 
+        // The prompts are built again on their next use, on the buttons the settings name now.
+        internal static void ForgetSlots()
+        {
+            runAll = null;
+            runHour = null;
+        }
+
         private static InteractablePreset.InteractionAction Slot(InteractablePreset.InteractionAction action, string slot)
         {
             // Blank, unparsable or "none" keeps the source key. Parsing ignores case, and

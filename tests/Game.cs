@@ -19,7 +19,7 @@ public abstract class Game
     static Game()
     {
         Engine.Output = Lines.Add;
-        // Key settings are read once, so the tests' settings file names the pad buttons from the start.
+        // The settings file the plug-in loads with names the pad buttons.
         string folder = Path.Combine(Path.GetTempPath(), "sodqr-tests-" + System.Environment.ProcessId);
         Directory.CreateDirectory(folder);
         File.WriteAllText(Path.Combine(folder, "alnotra.sod.skiptimeanywhere.cfg"),
@@ -34,8 +34,8 @@ public abstract class Game
     {
         Do("press Escape");
         World.Build();
+        // The settings watcher reads the defaults back in, as it reads any edit while playing.
         File.WriteAllText(ConfigPath, defaults);
-        Host.Plugin.Config.Reload();
         Engine.Run(12f);
         Lines.Clear();
     }

@@ -139,5 +139,16 @@ public class WaitTests : Game
         Assert.True(Saw("[Info   :Skip Time Anywhere] [CONFIG] settings changed while playing: Speed/RestSpeed"));
         Do("press LeftControl LeftShift R", "press LeftControl LeftShift R", "press LeftControl LeftShift R", "wait 0.1");
         Assert.Equal(50f, Rate);
+        // Keys and prompt buttons already in use follow an edit too.
+        Do("press Escape", "sit", "press PageUp", "press Mouse0", "wait 1", "press T", "press Escape", "press Space", "wait 1");
+        Setting("SkipHourKey", "G", reload: false);
+        Setting("AlarmPromptButton", "flashlight", reload: false);
+        Do("wait 2.5", "sit", "press PageUp", "press Mouse0", "wait 1");
+        Lines.Clear();
+        Do("prompts", "press T");
+        Assert.True(Saw("[Prompt] F: Skip To Alarm"));
+        Assert.False(Saw("(one hour)"));
+        Do("press G");
+        Assert.True(Saw("[REST] skip 1.00 h (one hour)"));
     }
 }
