@@ -1,10 +1,5 @@
-using BepInEx.Logging;
 using HarmonyLib;
-using Il2CppInterop.Runtime;
-using Il2CppInterop.Runtime.InteropTypes.Fields;
-using Il2CppSystem.Collections.Generic;
 using UnityEngine;
-using BepInEx.Core.Logging.Interpolation;
 
 namespace SoDQuickRest;
 
@@ -188,7 +183,6 @@ internal static class Patches
 public partial class Keeper : MonoBehaviour
 {
     float nextBody = 0f;
-    float lastHit = 0f;
     bool wasSpotted = false;
     int othersBefore = 0;
     public Keeper(System.IntPtr ptr) : base(ptr) { }
@@ -503,7 +497,6 @@ public partial class Keeper : MonoBehaviour
     // Looked at while the game is resting, so the low point can be read off the
     // log once a rest is over.
     float lowestHeat = 2f;
-    string lastDanger = "";
 
     static float loggedLower = -1f;
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using HarmonyLib;
 using UnityEngine;
 
 namespace SoDQuickRest;
@@ -69,9 +68,9 @@ internal static class Rest
         }
         catch { return true; }
         if (!trespass || (air && Plugin.AllowInVents.Value) || (hiding && Plugin.AllowWhileHiding.Value)) return true;
-        if (tell && UnityEngine.Time.unscaledTime - lastBlockNote > 3f)
+        if (tell && Time.unscaledTime - lastBlockNote > 3f)
         {
-            lastBlockNote = UnityEngine.Time.unscaledTime;
+            lastBlockNote = Time.unscaledTime;
             var ways = new List<string>();
             if (Plugin.AllowInVents.Value) ways.Add("air vents");
             if (Plugin.AllowWhileHiding.Value) ways.Add("hiding spots");

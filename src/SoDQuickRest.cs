@@ -23,7 +23,6 @@ namespace SoDQuickRest
         private static bool loggedMove;
         private static InteractablePreset chairPreset;
         private static float stillSince = -1f;
-        private static float loweredSince = -1f;
         private static readonly List<InteractablePreset.InteractionAction> unlocked = new List<InteractablePreset.InteractionAction>();
         private static string lastItem = "";
 
@@ -211,7 +210,6 @@ namespace SoDQuickRest
                 }
                 Active = true;
                 openedAt = Time.unscaledTime;
-                loweredSince = -1f;
                 // Chair actions must be usable while trespassing before the lock-in, otherwise the
                 // menu can be empty on private ground. Close and the close branch in Tick undo
                 // this.

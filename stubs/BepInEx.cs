@@ -67,12 +67,6 @@ namespace BepInEx.Logging
     }
 }
 
-namespace BepInEx.Core.Logging.Interpolation
-{
-    // Namespace imported by the plug-in; nothing of it is called.
-    internal static class LogInterpolation { }
-}
-
 namespace BepInEx.Configuration
 {
     public class ConfigDefinition

@@ -13,12 +13,6 @@ namespace Il2CppInterop.Runtime.InteropTypes
     }
 }
 
-namespace Il2CppInterop.Runtime.InteropTypes.Fields
-{
-    // Namespace imported by the plug-in; nothing of it is called.
-    internal static class Il2CppFields { }
-}
-
 namespace Il2CppInterop.Runtime
 {
     public static class Il2CppType
