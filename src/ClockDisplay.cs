@@ -19,8 +19,8 @@ public class ClockDisplay : MonoBehaviour
             try { standing = Player.Instance != null && Player.Instance.spendingTimeMode && !Player.Instance.setAlarmMode; } catch { }
             visible = Plugin.ShowClock.Value && SessionData.Instance != null && (Rest.Own || standing);
             if (!visible) return;
-            string base_ = Rest.Fmt(Rest.Clock);
-            shown = Rest.Own && Rest.HoursLeft > 0.01f ? base_ + "   until " + Rest.Fmt(Rest.Clock + Rest.HoursLeft) : base_;
+            string clock = Rest.Fmt(Rest.Clock);
+            shown = Rest.Own && Rest.HoursLeft > 0.01f ? clock + "   until " + Rest.Fmt(Rest.Clock + Rest.HoursLeft) : clock;
         }
         catch { visible = false; }
     }

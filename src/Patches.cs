@@ -324,14 +324,14 @@ public partial class Keeper : MonoBehaviour
                 if (Rest.Debounce()) { Rest.LastClock = Rest.Clock; Rest.Skip(1f, "one hour, hiding"); }
             // Said once on the frame hiding starts.
             if (hiding && !wasHiding && Plugin.ShowWatchHint.Value)
-                Rest.Note("Hiding: " + Plugin.WatchKey.Value
+                Rest.Note("Hiding: " + Plugin.SkipHourKey.Value
                     + (string.IsNullOrWhiteSpace(Plugin.PadHidingHour.Value) ? "" : " or " + PadName(Plugin.PadHidingHour.Value))
                     + $" waits an hour. Raise your watch, set it with {Pretty(Plugin.EarlierKey.Value)} and {Pretty(Plugin.LaterKey.Value)}, then {Plugin.FullSkipKey.Value} to wait until then.");
             wasHiding = hiding;
 
             // The game's own time modes: passing time or setting the alarm.
-            bool messing = false;
-            try { messing = Player.Instance != null && (Player.Instance.spendingTimeMode || Player.Instance.setAlarmMode); }
+            bool inTimeMode = false;
+            try { inTimeMode = Player.Instance != null && (Player.Instance.spendingTimeMode || Player.Instance.setAlarmMode); }
             catch { }
 
             // Watch in hand or hiding: earlier and later walk the watch 15 minutes
@@ -353,14 +353,14 @@ public partial class Keeper : MonoBehaviour
                 // 0.25 hours is 15 minutes a press.
                 pl.AddToAlarmTime(up ? 0.25f : -0.25f);
                 Plugin.L.LogInfo($"[REST] watch set to {pl.alarm:0.00} (setAlarmMode={pl.setAlarmMode})");
-                Rest.Note($"Watch set to {Rest.Fmt(pl.alarm)}. {Plugin.FullSkipKey.Value} to skip there, {Plugin.WatchKey.Value} for one hour.");
+                Rest.Note($"Watch set to {Rest.Fmt(pl.alarm)}. {Plugin.FullSkipKey.Value} to skip there, {Plugin.SkipHourKey.Value} for one hour.");
             }
 
             // An hour at a time, anywhere the watch is read.
-            if ((holding || messing || hiding) && !ctrl && KeyDown(ref hourKey, Plugin.WatchKey))
+            if ((holding || inTimeMode || hiding) && !ctrl && KeyDown(ref hourKey, Plugin.SkipHourKey))
                 { Rest.LastClock = Rest.Clock; Rest.Skip(1f, "one hour"); }
             // Straight to the time set on the watch.
-            if ((holding || messing || hiding) && !ctrl && KeyDown(ref fullKey, Plugin.FullSkipKey))
+            if ((holding || inTimeMode || hiding) && !ctrl && KeyDown(ref fullKey, Plugin.FullSkipKey))
             {
                 float ah = Rest.AlarmHoursAhead();
                 // 0.01 hours is 36 seconds; anything less is taken as no time set.
@@ -373,7 +373,7 @@ public partial class Keeper : MonoBehaviour
             try { spendingGameMode = Player.Instance != null && Player.Instance.spendingTimeMode && !Player.Instance.setAlarmMode; }
             catch { }
             if (spendingGameMode && !wasRunning && Plugin.ShowWatchHint.Value)
-                Rest.Note(Or("Skip to alarm: R", Plugin.PadAlarm.Value) + ". " + Or("One hour: " + Plugin.WatchKey.Value, Plugin.PadHour.Value) + ".");
+                Rest.Note(Or("Skip to alarm: R", Plugin.PadAlarm.Value) + ". " + Or("One hour: " + Plugin.SkipHourKey.Value, Plugin.PadHour.Value) + ".");
             wasRunning = spendingGameMode;
             if (spendingGameMode && KeyDown(ref padHour, Plugin.PadHour) && Rest.Debounce())
                 { Rest.LastClock = Rest.Clock; Rest.Skip(1f, "one hour"); }

@@ -15,7 +15,7 @@ public sealed class Plugin : BasePlugin
     internal static ConfigEntry<float> Speed;
     internal static ConfigEntry<float> SkipSpeed;
     internal static ConfigEntry<bool> BoostGameRest;
-    internal static ConfigEntry<string> WatchKey;
+    internal static ConfigEntry<string> SkipHourKey;
     internal static ConfigEntry<string> FullSkipKey;
     internal static ConfigEntry<string> EarlierKey;
     internal static ConfigEntry<string> LaterKey;
@@ -57,7 +57,7 @@ public sealed class Plugin : BasePlugin
         SkipSpeed = Config.Bind("Speed", "SkipSpeed", 1000f, "Speed for Ctrl+Shift+Alt+R, the near-instant skip. The world still runs, just very fast, so wake-ups still work.");
         BoostGameRest = Config.Bind("Speed", "BoostGameRest", true, "Also speed up the game's own sleeping and waiting in beds and chairs. Turn off if another mod already changes that.");
 
-        WatchKey = Config.Bind("Keys", "SkipHourKey", "T", "With the watch held up, or while sitting or lying down to pass time: skip one hour. Unity key name, empty = off.");
+        SkipHourKey = Config.Bind("Keys", "SkipHourKey", "T", "With the watch held up, or while sitting or lying down to pass time: skip one hour. Unity key name, empty = off.");
         FullSkipKey = Config.Bind("Keys", "SkipToWatchTimeKey", "Y", "Skip straight to the time set on the watch. Unity key name, empty = off.");
         EarlierKey = Config.Bind("Keys", "WatchEarlierKey", "Comma", "With the watch held up: set the watch time 15 minutes earlier. Unity key name.");
         LaterKey = Config.Bind("Keys", "WatchLaterKey", "Period", "With the watch held up: set the watch time 15 minutes later. Unity key name.");

@@ -96,7 +96,7 @@ internal static class Rest
         Note("Skipping to " + Fmt(Clock + HoursLeft) + ".");
     }
 
-    // Why==""  -> no white message
+    // An empty why shows no message.
     internal static void StopOwn(string why)
     {
         if (!Own) return;

@@ -495,12 +495,12 @@ namespace SoDQuickRest
         /// is never changed twice.
         /// </summary>
         internal const string Hour = "Skip One Hour";
-        internal const string All = "Skip To Alarm";
-        private static InteractablePreset.InteractionAction all;
+        internal const string Alarm = "Skip To Alarm";
+        private static InteractablePreset.InteractionAction alarm;
         private static bool swapLogged;
         private static bool logged;
         private static InteractablePreset.InteractionAction origToggle;
-        private static InteractablePreset.InteractionAction runAll;
+        private static InteractablePreset.InteractionAction runAlarm;
         private static InteractablePreset.InteractionAction runHour;
         internal static InteractablePreset.InteractionAction toggleSrc;
         internal static InteractablePreset.InteractionAction forwardSrc;
@@ -519,10 +519,10 @@ namespace SoDQuickRest
                 Il2CppSystem.Collections.Generic.KeyValuePair<InteractablePreset.InteractionKey, Interactable.InteractableCurrentAction> entry = it.Current;
                 InteractablePreset.InteractionAction action = entry.Value?.currentAction;
                 // Outside of passing time, put back the original toggle wherever our copy was
-                // placed. This only works because `all` is created once and compared by Pointer.
+                // placed. This only works because `alarm` is created once and compared by Pointer.
                 if (!running)
                 {
-                    if (action != null && all != null && origToggle != null && action.Pointer == all.Pointer)
+                    if (action != null && alarm != null && origToggle != null && action.Pointer == alarm.Pointer)
                     {
                         entry.Value.currentAction = origToggle;
                     }
@@ -533,12 +533,12 @@ namespace SoDQuickRest
                     {
                         origToggle = action;
                     }
-                    if (all == null)
+                    if (alarm == null)
                     {
                         // One copy is made and reused, so the restore check above can find it.
-                        all = Copy(action, All, action.useDefaultKeySetting, action.keyOverride);
+                        alarm = Copy(action, Alarm, action.useDefaultKeySetting, action.keyOverride);
                     }
-                    entry.Value.currentAction = all;
+                    entry.Value.currentAction = alarm;
                     if (!swapLogged)
                     {
                         swapLogged = true;
@@ -577,7 +577,7 @@ namespace SoDQuickRest
             {
                 string name = acts[i]?.interactionName;
                 // The list already has our prompt, so it is left alone.
-                if (name == All)
+                if (name == Alarm)
                 {
                     return;
                 }
@@ -608,11 +608,11 @@ namespace SoDQuickRest
                 return;
             }
             InteractablePreset.InteractionAction toggle = acts[toggleAt];
-            if (all == null)
+            if (alarm == null)
             {
-                all = Copy(toggle, All, toggle.useDefaultKeySetting, toggle.keyOverride);
+                alarm = Copy(toggle, Alarm, toggle.useDefaultKeySetting, toggle.keyOverride);
             }
-            acts[toggleAt] = all;
+            acts[toggleAt] = alarm;
             if (!logged)
             {
                 logged = true;
@@ -637,7 +637,7 @@ namespace SoDQuickRest
                 {
                     if (acts[i] != null)
                     {
-                        if ((runAll != null && acts[i].Pointer == runAll.Pointer) || (runHour != null && acts[i].Pointer == runHour.Pointer))
+                        if ((runAlarm != null && acts[i].Pointer == runAlarm.Pointer) || (runHour != null && acts[i].Pointer == runHour.Pointer))
                         {
                             acts.RemoveAt(i);
                         }
@@ -650,7 +650,7 @@ namespace SoDQuickRest
             for (int i = 0; i < acts.Count; i++)
             {
                 string name = acts[i]?.interactionName;
-                if (name == All || name == Hour)
+                if (name == Alarm || name == Hour)
                 {
                     return;
                 }
@@ -675,13 +675,13 @@ namespace SoDQuickRest
             }
             if (toggleSrc != null)
             {
-                if (runAll == null)
+                if (runAlarm == null)
                 {
                     // The prompt takes its availability and special case from Cancel, and its
                     // action and key from the source. Slot can then move it to the configured key.
-                    runAll = Slot(Mixed(cancel, toggleSrc, All), Plugin.PromptAlarmSlot.Value);
+                    runAlarm = Slot(Mixed(cancel, toggleSrc, Alarm), Plugin.PromptAlarmSlot.Value);
                 }
-                acts.Add(runAll);
+                acts.Add(runAlarm);
             }
             if (forwardSrc != null)
             {
@@ -701,7 +701,7 @@ namespace SoDQuickRest
         // The prompts are built again on their next use, on the buttons the settings name now.
         internal static void ForgetSlots()
         {
-            runAll = null;
+            runAlarm = null;
             runHour = null;
         }
 
@@ -753,7 +753,7 @@ namespace SoDQuickRest
         private static void Text(string interactionName, ref string __result)
         {
             // The game's text table has no entry for the prompts we add, so they show their own names.
-            if (interactionName == SkipPrompts.All || interactionName == SkipPrompts.Hour)
+            if (interactionName == SkipPrompts.Alarm || interactionName == SkipPrompts.Hour)
             {
                 __result = interactionName;
             }
@@ -786,7 +786,7 @@ namespace SoDQuickRest
         private static bool Run(InteractablePreset.InteractionAction action)
         {
             string name = action?.interactionName;
-            if (name != SkipPrompts.All && name != SkipPrompts.Hour)
+            if (name != SkipPrompts.Alarm && name != SkipPrompts.Hour)
             {
                 return true;
             }
